@@ -235,7 +235,7 @@ namespace ActiveViewerProxy
         {
             byte[] pad = new byte[3];
             ReadBlocking(pad, 0, pad.Length);
-            int len = sis.ReadInt32();
+            int len = (int)ReadCard32();
             byte[] text = new byte[len];
             ReadBlocking(text, 0, text.Length);
             return new string(SupportClass.ToCharArray(text));
