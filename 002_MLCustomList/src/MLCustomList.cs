@@ -592,7 +592,7 @@ namespace MLCustomList
             this.MouseMove += new System.Windows.Forms.MouseEventHandler(this.listBox_MouseMove);
             this.MouseDown += new System.Windows.Forms.MouseEventHandler(this.listBox_MouseDown);
             this.SelectedValueChanged += new System.EventHandler(this.listBox_SelectedIndexChanged);
-            this.Click += new System.EventHandler(this.listBox_Click);
+            this.MouseClick += new System.Windows.Forms.MouseEventHandler(this.listBox_Click);
             this.ResumeLayout(false);
         }
     }
