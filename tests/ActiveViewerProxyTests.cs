@@ -120,7 +120,7 @@ namespace Program.Tests
             return r;
         }
 
-        static void WaitFor(Func<bool> condition)
+        internal static void WaitFor(Func<bool> condition)
         {
             var deadline = DateTime.Now.AddSeconds(10);
             while (!condition() && DateTime.Now < deadline) { Application.DoEvents(); Thread.Sleep(50); }

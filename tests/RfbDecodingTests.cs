@@ -77,12 +77,11 @@ namespace Program.Tests
             controller.Port = ((IPEndPoint)listener.LocalEndpoint).Port;
             controller.connect();
             controller.writeUpdateRequest(10, 20, 176, 208, true);
-            var deadline = DateTime.Now.AddSeconds(10);
-            while (controller.rectangleQueue.Count < 3 && DateTime.Now < deadline) Thread.Sleep(50);
+            ActiveViewerProxyTests.WaitFor(() => controller.rectangleQueue.Count >= 3);
 
             Assert.Equal(new object[] { new Rectangle(0, 0, 2, 2), new Rectangle(10, 10, 20, 16), new Rectangle(40, 20, 2, 1) },
                 controller.rectangleQueue.ToArray());
-            Func<int, int, Color> at = (x, y) => { lock (controller.bmp) return controller.bmp.GetPixel(x, y); };
+            Func<int, int, Color> at = controller.bmp.GetPixel;
             Assert.Equal(Color.FromArgb(255, 0, 0), at(0, 0));
             Assert.Equal(Color.FromArgb(0, 255, 0), at(1, 0));
             Assert.Equal(Color.FromArgb(0, 0, 255), at(0, 1));
