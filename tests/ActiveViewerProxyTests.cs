@@ -80,8 +80,13 @@ namespace Program.Tests
         static T Field<T>(object o, string name) =>
             (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
 
-        /// <summary>A viewer's request as SocketServer.handleConnection reads it; returns the body after the headers.</summary>
-        static byte[] Request(int port, string password, int x, int y, int w, int h, bool full, params byte[][] events)
+        static TcpClient Connect(int port) => new TcpClient("127.0.0.1", port) { ReceiveTimeout = 10000 };
+
+        /// <summary>A viewer's request as SocketServer.handleConnection reads it, its body in two TCP segments; returns the body after the headers.</summary>
+        static byte[] Request(int port, string password, int x, int y, int w, int h, bool full, params byte[][] events) =>
+            Request(Connect(port), password, x, y, w, h, full, events);
+
+        static byte[] Request(TcpClient connection, string password, int x, int y, int w, int h, bool full, params byte[][] events)
         {
             var body = new MemoryStream();
             body.WriteByte((byte)password.Length);
@@ -90,13 +95,15 @@ namespace Program.Tests
             body.WriteByte((byte)(full ? 1 : 0));
             body.WriteByte((byte)events.Length);
             foreach (var e in events) body.Write(e, 0, e.Length);
-            using (var client = new TcpClient("127.0.0.1", port))
+            using (var client = connection)
             {
                 var s = client.GetStream();
                 var head = Encoding.ASCII.GetBytes("POST /avp HTTP/1.1\r\nHost: localhost\r\n\r\n");
                 s.Write(head, 0, head.Length);
                 s.WriteByte((byte)body.Length);
-                s.Write(body.ToArray(), 0, (int)body.Length);
+                s.Write(body.ToArray(), 0, 1);
+                Thread.Sleep(300);
+                s.Write(body.ToArray(), 1, (int)body.Length - 1);
                 var all = new MemoryStream();
                 s.CopyTo(all);
                 string text = Encoding.ASCII.GetString(all.ToArray());
@@ -149,6 +156,8 @@ namespace Program.Tests
             {
                 Assert.StartsWith("Connected", form.status.Text);
                 var controller = Field<VNCController>(form, "controller");
+                var statusThreads = new List<int>();
+                form.status.TextChanged += (s, e) => statusThreads.Add(Thread.CurrentThread.ManagedThreadId);
 
                 // The first request asks for the region; its update arrives for the next one.
                 var first = Request(listen, "pw", 0, 0, 176, 208, true);
@@ -177,6 +186,9 @@ namespace Program.Tests
                     rects++;
                 }
                 Assert.True(rects > 0);
+                WaitFor(() => form.status.Text.StartsWith("Request for x=0, y=0, width=176, height=208"));
+                Assert.StartsWith("Request for", form.status.Text);
+                Assert.All(statusThreads, id => Assert.Equal(Thread.CurrentThread.ManagedThreadId, id));
 
                 form.stopButton.PerformClick();
                 Assert.Throws<SocketException>(() => new TcpClient("127.0.0.1", listen));
@@ -202,6 +214,27 @@ namespace Program.Tests
                     Assert.Equal(parse.Message, form.status.Text);
                 }
                 Assert.True(form.startButton.Enabled);
+            }
+        }
+
+        [Fact]
+        public void Each_client_is_answered_on_its_own_connection_and_one_that_closes_before_a_newline_is_dropped()
+        {
+            int listen = VncServers.FreePort();
+            using (var form = StartForm(vnc.NoAuthPort, "", listen, "pw"))
+            using (var early = Connect(listen))
+            {
+                var first = Connect(listen);
+                var second = Connect(listen);
+                Thread.Sleep(500);
+                Assert.Equal(0, Request(first, "pw", 0, 0, 176, 208, true)[4]);
+                Assert.Equal(0, Request(second, "pw", 0, 0, 176, 208, true)[4]);
+
+                var s = early.GetStream();
+                s.Write(Encoding.ASCII.GetBytes("POST"), 0, 4);
+                early.Client.Shutdown(SocketShutdown.Send);
+                Assert.Equal(0, s.Read(new byte[1], 0, 1));
+                form.stopButton.PerformClick();
             }
         }
 

@@ -91,8 +91,11 @@ namespace Program.Tests
         public void List_draws_stripes_selection_and_icon_states()
         {
             var list = Lists().Single();
+            list.Items[6] = new MLItemList { text = new string('W', 80) };
             Pointer(list, Text(3), "click 1");
             Assert.Equal(First, Pixel(list, Text(0)));
+            var besideIcon = IconAt(list, 6);
+            Assert.All(Enumerable.Range(-8, 16), dx => Assert.Equal(First, Pixel(list, new Point(besideIcon.X + dx, besideIcon.Y))));
             Assert.Equal(Back, Pixel(list, Text(1)));
             Assert.Equal(Selected, Pixel(list, Text(3)));
             Assert.Equal(First, Pixel(list, IconAt(list, 0)));
@@ -178,6 +181,9 @@ namespace Program.Tests
             explorer.AppendCustomList(Rows(7));
             Assert.Equal(2, Lists().Count);
             Assert.Equal(7, Lists()[1].Items.Count);
+            Lists()[1].Focus();
+            Assert.Null(explorer.SelectedItem());
+            Lists()[0].Focus();
             explorer.AppendCustomList(new MLItemList[0]);
             Assert.Single(Lists());
             Pointer(elsewhere, new Point(5, 5), "click 1");

@@ -98,5 +98,22 @@ namespace Program.Tests
             controller.disconnect();
             listener.Stop();
         }
+
+        [Fact]
+        public void CopyRect_source_is_read_big_endian_and_signed_bytes_convert_to_chars()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var rfb = new RFBProto("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port);
+            using (var server = listener.AcceptTcpClient())
+            {
+                server.GetStream().Write(new byte[] { 1, 2, 0, 3 }, 0, 4);
+                rfb.readCopyRect();
+            }
+            Assert.Equal((258, 3), (rfb.copyRectSrcX, rfb.copyRectSrcY));
+            rfb.close();
+            listener.Stop();
+            Assert.Equal("RFB", new string(SupportClass.ToCharArray(new sbyte[] { 82, 70, 66 })));
+        }
     }
 }

@@ -102,7 +102,7 @@ public class SupportClass
         {
             lock (this)
             {
-                threadField.Join(new System.TimeSpan(ms * 10000 + nanoseconds * 100));
+                threadField.Join(new System.TimeSpan(ms * 10000 + nanoseconds / 100));
             }
         }
 
@@ -190,7 +190,8 @@ public class SupportClass
     public static char[] ToCharArray(sbyte[] sByteArray)
     {
         char[] charArray = new char[sByteArray.Length];
-        sByteArray.CopyTo(charArray, 0);
+        for (int index = 0; index < sByteArray.Length; index++)
+            charArray[index] = (char)(byte)sByteArray[index];
         return charArray;
     }
     /*******************************/

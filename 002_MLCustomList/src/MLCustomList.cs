@@ -79,7 +79,7 @@ namespace MLCustomList
         }
 
         [Category("Appearance"), Browsable(true), EditorBrowsable(EditorBrowsableState.Always)]
-        [DefaultValue(false)]
+        [DefaultValue(0)]
         public int IconBorderSize
         {
             get { return _iconBorderSize; }
@@ -87,7 +87,7 @@ namespace MLCustomList
         }
 
         [Category("Appearance"), Browsable(true), EditorBrowsable(EditorBrowsableState.Always)]
-        [DefaultValue(false)]
+        [DefaultValue(0)]
         public int LeftBorderSize
         {
             get { return _leftBorderSize; }
@@ -249,7 +249,11 @@ namespace MLCustomList
             e.Graphics.TextContrast = 5;
 
             if (e.Index < 0)
+            {
+                backgroundBrushes[0].Dispose();
+                backgroundBrushes[1].Dispose();
                 return;
+            }
 
             // The check uses the exact type, so even subclasses of MLItemList are rejected. The
             // exception is thrown while painting.
@@ -268,18 +272,21 @@ namespace MLCustomList
                     // A row reaching past the client area is clipped one pixel above the bottom
                     // edge. With Bottom 210 and client height 200, 11 pixels are cut.
                     cutRect.Height -= (e.Bounds.Bottom - this.ClientRectangle.Height + 1);
-                    e.Graphics.Clip = new Region(cutRect);
+                    using (Region clip = new Region(cutRect))
+                        e.Graphics.Clip = clip;
                 }
                 // draw the background color
                 if (GetSelected(e.Index))
                 {
                     if (this.Focused == true)
                     {
-                        e.Graphics.FillRectangle(new SolidBrush(this.SelectedColor), rect);
+                        using (Brush selected = new SolidBrush(this.SelectedColor))
+                            e.Graphics.FillRectangle(selected, rect);
                     }
                     else
                     {
-                        e.Graphics.FillRectangle(new SolidBrush(this.SelectedDefocusColor), rect);
+                        using (Brush selected = new SolidBrush(this.SelectedDefocusColor))
+                            e.Graphics.FillRectangle(selected, rect);
                     }
                 }
                 else
@@ -302,9 +309,11 @@ namespace MLCustomList
 
                 // Text stops before the widest icon column and ends in an ellipsis instead of
                 // wrapping.
-                e.Graphics.DrawString(item.text, this.Font, new SolidBrush(this.ForeColor),
-                    new Rectangle(textLocation, new Size(this.Width - _maxIconWidth - IconBorderSize - LeftBorderSize, rect.Height)),
-                    format);
+                using (Brush textBrush = new SolidBrush(this.ForeColor))
+                    e.Graphics.DrawString(item.text, this.Font, textBrush,
+                        new Rectangle(textLocation, new Size(rect.Width - _maxIconWidth - IconBorderSize - LeftBorderSize, rect.Height)),
+                        format);
+                format.Dispose();
 
                 // next lines draw the icons
 
@@ -328,6 +337,8 @@ namespace MLCustomList
                         e.Graphics.DrawImage(IconSubRegions, GetIconBounds(e.Bounds));
                 }
             }
+            backgroundBrushes[0].Dispose();
+            backgroundBrushes[1].Dispose();
         }
         private void listBox_MouseMove(object sender, System.Windows.Forms.MouseEventArgs e)
         {
@@ -456,7 +467,8 @@ namespace MLCustomList
             // not overwritten by a flat fill before the items are drawn.
             if (m.Msg == WM_ERASEBKGND)
             {
-                DrawBackground(Graphics.FromHdc(m.WParam));
+                using (Graphics g = Graphics.FromHdc(m.WParam))
+                    DrawBackground(g);
                 return;
             }
             else if (m.Msg == WM_PAINT)
@@ -552,9 +564,12 @@ namespace MLCustomList
                 backgroundIndex++;
             }
             // Draw the border
-            g.DrawRectangle(new Pen(backgroundBrushes[0]), // border in first line color
-                new Rectangle((int)g.VisibleClipBounds.X, (int)g.VisibleClipBounds.Y, // rectangle
-                    (int)g.VisibleClipBounds.Width - 1, (int)g.VisibleClipBounds.Height - 1));
+            using (Pen border = new Pen(backgroundBrushes[0])) // border in first line color
+                g.DrawRectangle(border,
+                    new Rectangle((int)g.VisibleClipBounds.X, (int)g.VisibleClipBounds.Y, // rectangle
+                        (int)g.VisibleClipBounds.Width - 1, (int)g.VisibleClipBounds.Height - 1));
+            backgroundBrushes[0].Dispose();
+            backgroundBrushes[1].Dispose();
         }
         private void MLCustomList_MouseUp(object sender, System.Windows.Forms.MouseEventArgs e)
         {

@@ -91,7 +91,7 @@ namespace MLCustomList
 
     // basic properties, same as MLCustomList
     [Browsable(true)]
-    [DefaultValue(false)]
+    [DefaultValue(0)]
     [Category("Appearance")]
     [EditorBrowsable(EditorBrowsableState.Always)]
     public int IconBorderSize
@@ -102,7 +102,7 @@ namespace MLCustomList
 
     // basic properties, same as MLCustomList
     [Browsable(true)]
-    [DefaultValue(false)]
+    [DefaultValue(0)]
     [Category("Appearance")]
     [EditorBrowsable(EditorBrowsableState.Always)]
     public int LeftBorderSize
@@ -207,6 +207,8 @@ namespace MLCustomList
       newView.IconClickEventHandler = clickIconEventHandler;
       newView.ItemClickEventHandler = clickItemEventHandler;
 
+      for (int i = panel.Controls.Count - 1; i >= 0; i--)
+        panel.Controls[i].Dispose();
       panel.Controls.Clear();
       panel.Controls.Add(newView);
 
@@ -405,7 +407,7 @@ namespace MLCustomList
     {
       var selList = SelectedList();
 
-      if (selList != null)
+      if (selList != null && selList.SelectedIndex >= 0)
       {
         return (MLItemList)(selList.Items[selList.SelectedIndex]);
       }

@@ -88,7 +88,7 @@ namespace ActiveViewerProxy
             }
             catch (Exception ex)
             {
-
+                throw;
             }
             NetworkStream n = s.GetStream();
             sis = new BinaryReader(n);
@@ -227,8 +227,8 @@ namespace ActiveViewerProxy
 
         public virtual void readCopyRect()
         {
-            copyRectSrcX = (int)sis.ReadUInt16();
-            copyRectSrcY = (int)sis.ReadUInt16();
+            copyRectSrcX = (int)ReadCard16();
+            copyRectSrcY = (int)ReadCard16();
         }
 
         public virtual System.String readServerCutText()

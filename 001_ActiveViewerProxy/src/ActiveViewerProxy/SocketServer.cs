@@ -5,6 +5,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Windows.Forms;
 
 namespace ActiveViewerProxy
 {
@@ -59,13 +60,17 @@ namespace ActiveViewerProxy
             while (true)
             {
                 socket = listener.Accept();
-                parent.status.Text = "Received new client: " + clientNo++;
-                parent.Refresh();
+                int number = clientNo++;
+                parent.BeginInvoke(new MethodInvoker(delegate
+                {
+                    parent.status.Text = "Received new client: " + number;
+                    parent.Refresh();
+                }));
                 try
                 {
-                    System.Threading.Thread thread = new System.Threading.Thread(new System.Threading.ThreadStart(handleConnection));
+                    System.Threading.Thread thread = new System.Threading.Thread(new System.Threading.ParameterizedThreadStart(handleConnection));
                     thread.IsBackground = true;
-                    thread.Start();
+                    thread.Start(socket);
                 }
                 catch (Exception ex)
                 {
@@ -79,11 +84,12 @@ namespace ActiveViewerProxy
             socket.Close();
         }
 
-        public void handleConnection()
+        public void handleConnection(object client)
         {
+            Socket socket = (Socket)client;
             try
             {
-                streamSend = new NetworkStream(socket, FileAccess.ReadWrite, true);
+                NetworkStream streamSend = new NetworkStream(socket, FileAccess.ReadWrite, true);
 
                 String getLine;
                 int c;
@@ -93,12 +99,12 @@ namespace ActiveViewerProxy
                     c = 0;
                     while ((c = streamSend.ReadByte()) != '\n')
                     {
+                        if (c < 0) throw new EndOfStreamException();
                         getLine += (char)c;
                     }
                 } while (!getLine.StartsWith("\r") && !getLine.StartsWith("\n"));
                 byte outBufferSize = (byte)streamSend.ReadByte();
-                byte[] tcpBuffer = new byte[outBufferSize];
-                streamSend.Read(tcpBuffer, 0, tcpBuffer.Length);
+                byte[] tcpBuffer = new BinaryReader(streamSend).ReadBytes(outBufferSize);
                 int counter = 0;
                 int pwdLength = tcpBuffer[counter++];
                 String myIncomingPassword = "";
@@ -111,8 +117,11 @@ namespace ActiveViewerProxy
                 Int32 w = (Int32)tcpBuffer[counter++] * 256 + (Int32)tcpBuffer[counter++];
                 Int32 h = (Int32)tcpBuffer[counter++] * 256 + (Int32)tcpBuffer[counter++];
                 bool inc = (tcpBuffer[counter++] != (byte)0);
-                parent.status.Text = "Request for x=" + x + ", y=" + y + ", width=" + w + ", height=" + h + ", incremental=" + inc;
-                parent.Refresh();
+                parent.BeginInvoke(new MethodInvoker(delegate
+                {
+                    parent.status.Text = "Request for x=" + x + ", y=" + y + ", width=" + w + ", height=" + h + ", incremental=" + inc;
+                    parent.Refresh();
+                }));
                 int eventCount = tcpBuffer[counter++];
                 if (myIncomingPassword != incomingPassword)
                 {
@@ -180,8 +189,13 @@ namespace ActiveViewerProxy
                             StringFormat currentFormat = new StringFormat();
                             g.DrawString("DEMO", font, aBrush, (rect.Width / 2) - (size.Width/2),  (rect.Height / 2) - (size.Height / 2), currentFormat);
                             g.Flush();
+                            currentFormat.Dispose();
+                            font.Dispose();
+                            aBrush.Dispose();
                         }
+                        g.Dispose();
                         dest.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
+                        dest.Dispose();
                         byte[] updatebuff = ms.ToArray();
                         int updatebufflen = updatebuff.Length;
                         dataComposer.WriteByte((byte)(rect.X / 256));
@@ -203,12 +217,15 @@ namespace ActiveViewerProxy
                 streamSend.Close();
                 socket.Close();
                 socket = null;
-                myVNCController.rectangleQueue.Clear();
+                myVNCController.rectangleQueue.RemoveRange(0, updates.Length);
                 myVNCController.writeUpdateRequest(x, y, w, h, inc);
             }
             catch (Exception ex)
             {
-                socket.Close();
+                if (socket != null)
+                {
+                    socket.Close();
+                }
                 socket = null;
             }
         }
