@@ -11,7 +11,6 @@ namespace ActiveViewerProxy
 {
     public class SocketServer
     {
-        NetworkStream streamSend;
         Socket socket;
         Socket listener;
         int port;
