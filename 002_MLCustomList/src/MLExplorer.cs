@@ -473,7 +473,7 @@ namespace MLCustomList
       }
 
       // repaint when position changed
-      if (m.Msg == Win32.WM_POSCHANGED)
+      if (m.Msg == Win32.WM_WINDOWPOSCHANGED)
       {
         base.WndProc(ref m);
         // The invalidate forces a WM_PAINT, which then re-runs the bar update above.

@@ -15,7 +15,7 @@ namespace MLCustomList
     /// 522 is 0x20A in decimal form.
     /// </summary>
     public const uint WM_MOUSEWHEEL = 522;
-    public const uint WM_POSCHANGED = 0x0047;
+    public const uint WM_WINDOWPOSCHANGED = 0x0047;
     public const uint WM_SHOWWINDOW = 0x0018;
     /// <summary>
     /// 131 is 0x83 in decimal form.
