@@ -205,7 +205,7 @@ namespace MLCustomList
                 this.Invalidate();
                 // The scroll code and the target row are packed into wParam, which WM_VSCROLL
                 // expects, so the native list's TopIndex follows the skinned scrollbar.
-                Win32.SendMessage(this.Handle, WM_VSCROLL, (IntPtr)Win32.MakeLong(SB_THUMBPOSITION, _vScrollBar.Value), (IntPtr)0);
+                Win32.SendMessage(this.Handle, WM_VSCROLL, (IntPtr)Win32.MakeLong(SB_THUMBPOSITION, _vScrollBar.Value), IntPtr.Zero);
             };
         }
 
@@ -299,7 +299,7 @@ namespace MLCustomList
                 MLItemList item = (MLItemList)Items[e.Index];
 
                 // draw the text
-                var textSize = new SizeF(e.Graphics.MeasureString(item.text, this.Font));
+                var textSize = e.Graphics.MeasureString(item.text, this.Font);
                 var textLocation = new Point(rect.Left + LeftBorderSize, rect.Y + (rect.Height - (int)textSize.Height) / 2);
 
                 var format = new StringFormat();
@@ -356,8 +356,8 @@ namespace MLCustomList
             if (e.Y > this.Height)
             {
                 // Largest TopIndex: 25 items, height 200, ItemHeight 20 gives 25 - 10 = 15.
-                var max_items = Items.Count - (this.Height / this.ItemHeight);
-                if (e.Button == MouseButtons.Left && max_items == this.TopIndex && _oldTopIndexBottomScroll < 0)
+                var maxTopIndex = Items.Count - (this.Height / this.ItemHeight);
+                if (e.Button == MouseButtons.Left && maxTopIndex == this.TopIndex && _oldTopIndexBottomScroll < 0)
                 {
                     this.Invalidate();
                     _oldTopIndexBottomScroll = this.TopIndex;
@@ -538,7 +538,7 @@ namespace MLCustomList
             // Value runs from 0 to Items.Count - 1, the same range as TopIndex.
             _vScrollBar.Maximum = Items.Count - 1;
             // Rows per page, truncated: a height of 205 with ItemHeight 20 gives 10.
-            _vScrollBar.LargeChange = (int)((float)this.Height / (float)this.ItemHeight);
+            _vScrollBar.LargeChange = this.Height / this.ItemHeight;
             _vScrollBar.SmallChange = 1;
             _vScrollBar.Value = this.TopIndex;
         }
