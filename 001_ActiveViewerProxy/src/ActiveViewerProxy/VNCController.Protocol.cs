@@ -101,7 +101,7 @@ namespace ActiveViewerProxy
 						bg = rfb.ReadByte();
 					}
 					setColor(toRGB(bg));
-					pig.FillRectangle(brush, tx - updateX, ty - updateY, tw, th);
+					graphics.FillRectangle(brush, tx - updateX, ty - updateY, tw, th);
 					if ((subencoding & RFBProto.HextileForegroundSpecified) != 0)
 					{
 						fg = rfb.ReadByte();
@@ -119,10 +119,10 @@ namespace ActiveViewerProxy
 							int xy = rfb.ReadByte();
 							int wh = rfb.ReadByte();
 							setColor(toRGB(color));
-							pig.FillRectangle(brush, tx + (xy >> 4) - updateX, ty + (xy & 15) - updateY, (wh >> 4) + 1, (wh & 15) + 1);
+							graphics.FillRectangle(brush, tx + (xy >> 4) - updateX, ty + (xy & 15) - updateY, (wh >> 4) + 1, (wh & 15) + 1);
 						}
 					}
-					pig.Flush();
+					graphics.Flush();
 				}
 			}
 		}

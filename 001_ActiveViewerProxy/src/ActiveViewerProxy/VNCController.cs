@@ -51,7 +51,7 @@ namespace ActiveViewerProxy
 			
 		}
 		public Bitmap bmp;
-		public Graphics pig;
+		public Graphics graphics;
 		public Brush brush = null;
 		
 		private Form1 parent = null;
@@ -74,8 +74,6 @@ namespace ActiveViewerProxy
 		public VNCController(Form1 parent)
 		{
 			this.parent = parent;
-			FontFamily fontFamily = FontFamily.GenericMonospace;
-			Font font = new Font(fontFamily, 15);
 			brush = new System.Drawing.SolidBrush(System.Drawing.Color.Red);
 		}
 		
@@ -83,11 +81,11 @@ namespace ActiveViewerProxy
 		{
 			// Pixel format is 8 bits per pixel: red in bits 0-2, green in bits 3-5, blue in bits
 			// 6-7. toRGB decodes this same layout.
-			rfb.writeSetPixelFormat(((int) 8), 8, false, true, 7, 7, 3, 0, 3, 6);
+			rfb.writeSetPixelFormat(8, 8, false, true, 7, 7, 3, 0, 3, 6);
 			// The bitmap is fixed at 176x208 whatever the update region, so pixels outside it are
 			// not shown.
 			bmp = new Bitmap(176, 208, PixelFormat.Format24bppRgb);
-			pig = Graphics.FromImage(bmp);
+			graphics = Graphics.FromImage(bmp);
 		}
 		
 		public void  setColor(int[] rgb)
@@ -108,8 +106,8 @@ namespace ActiveViewerProxy
 					setColor(toRGB(bgr));
 					// Positions are relative to the last requested origin (updateX, updateY), not
 					// the remote screen.
-					pig.FillRectangle(brush, i - updateX, j - updateY, 1, 1);
-					pig.Flush();
+					graphics.FillRectangle(brush, i - updateX, j - updateY, 1, 1);
+					graphics.Flush();
 				}
 			}
 		}
@@ -131,12 +129,12 @@ namespace ActiveViewerProxy
 		
 		
 		
-		public void  writeUpdateRequest(int ddx, int ddy, int ddw, int ddh, bool forceIncremental)
+		public void  writeUpdateRequest(int x, int y, int width, int height, bool forceIncremental)
 		{
-			updateX = ddx;
-			updateY = ddy;
-			updateWidth = ddw;
-			updateHeight = ddh;
+			updateX = x;
+			updateY = y;
+			updateWidth = width;
+			updateHeight = height;
 			// When forceIncremental is true, the request goes out as non-incremental.
 			if (forceIncremental)
 			{
@@ -199,11 +197,11 @@ namespace ActiveViewerProxy
 			switch (authScheme)
 			{
 				
-				case 1: 
+				case RFBProto.NoAuth: 
 					System.Console.WriteLine("No authentication needed");
 					break;
 				
-				case 2: 
+				case RFBProto.VncAuth: 
 					System.Console.WriteLine("Password authentication");
 					byte[] challenge = new byte[16];
 					// The 16-byte challenge is encrypted in place as two 8-byte blocks and sent
@@ -211,7 +209,7 @@ namespace ActiveViewerProxy
 					rfb.ReadBlocking(challenge, 0, 16);
 					
 					// do not allow a Password longer than 8 Chars
-					String src = new System.String(password.ToCharArray());
+					String src = password;
 					if (src.Length > 8)
 					{
 						src = src.Substring(0, 8);
@@ -239,15 +237,15 @@ namespace ActiveViewerProxy
 					switch (authResult)
 					{
 						
-						case 0: 
+						case RFBProto.VncAuthOK: 
 							System.Console.WriteLine("Auth ok");
 							break;
 						
-						case 1: 
+						case RFBProto.VncAuthFailed: 
 							throw new System.IO.IOException("Auth failed");
 						
 						
-						case 2: 
+						case RFBProto.VncAuthTooMany: 
 							throw new System.IO.IOException("Auth failed - 2 many tries");
 						
 						
@@ -284,12 +282,12 @@ namespace ActiveViewerProxy
 			int[] encs = new int[10];
 			
 			int n = 0;
-			encs[n++] = 5;
+			encs[n++] = RFBProto.EncodingHextile;
 			
-			encs[n++] = 0;
+			encs[n++] = RFBProto.EncodingRaw;
 			try
 			{
-				// Encodings 5 then 0 are sent only in normal protocol; errors are logged, not
+				// Hextile then Raw are sent only in normal protocol; errors are logged, not
 				// thrown.
 				if (rfb != null && rfb.inNormalProtocol)
 				{
