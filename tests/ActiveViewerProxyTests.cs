@@ -192,7 +192,7 @@ namespace Program.Tests
 
                 form.stopButton.PerformClick();
                 Assert.Throws<SocketException>(() => new TcpClient("127.0.0.1", listen));
-                Assert.Throws<ObjectDisposedException>(() => controller.rfb.sos.Write((byte)0));
+                Assert.Throws<ObjectDisposedException>(() => controller.rfb.writer.Write((byte)0));
             }
         }
 

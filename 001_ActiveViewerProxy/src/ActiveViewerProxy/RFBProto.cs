@@ -11,9 +11,9 @@ namespace ActiveViewerProxy
         public string host;
         public int port;
 
-        public BinaryReader sis;
+        public BinaryReader reader;
 
-        public BinaryWriter sos;
+        public BinaryWriter writer;
         public bool inNormalProtocol = false;
 
         public int serverMajor, serverMinor;
@@ -82,25 +82,18 @@ namespace ActiveViewerProxy
             this.port = port;
 
             TcpClient s = new TcpClient();
-            try
-            {
-                s.Connect(host, port);
-            }
-            catch (Exception ex)
-            {
-                throw;
-            }
+            s.Connect(host, port);
             NetworkStream n = s.GetStream();
-            sis = new BinaryReader(n);
-            sos = new BinaryWriter(n);
+            reader = new BinaryReader(n);
+            writer = new BinaryWriter(n);
         }
 
         public virtual void closeStreams()
         {
             try
             {
-                sis.Close();
-                sos.Close();
+                reader.Close();
+                writer.Close();
             }
             catch (Exception e)
             {
@@ -124,9 +117,9 @@ namespace ActiveViewerProxy
 
         public virtual void readVersionMsg()
         {
-            byte[] b = new byte[12];
+            byte[] b = new byte[versionMsg.Length];
 
-            ReadBlocking(b, 0, 12);
+            ReadBlocking(b, 0, b.Length);
 
             string s = new string(SupportClass.ToCharArray(b));
             if (!s.StartsWith("RFB "))
@@ -139,11 +132,7 @@ namespace ActiveViewerProxy
 
         public virtual void writeVersionMsg()
         {
-            byte[] b = new byte[12];
-            Byte[] a = System.Text.Encoding.ASCII.GetBytes(versionMsg);
-            Array.Copy(a, 0, b, 0, 12);
-
-            sos.Write(b);
+            writer.Write(Encoding.ASCII.GetBytes(versionMsg));
         }
 
         public virtual int readAuthScheme()
@@ -170,23 +159,23 @@ namespace ActiveViewerProxy
 
         public virtual void writeClientInit()
         {
-            sos.Write((Byte)(0));
-            sos.Flush();
+            writer.Write((Byte)(0));
+            writer.Flush();
         }
 
         public virtual void readServerInit()
         {
-            framebufferWidth = (int)ReadCard16();
-            framebufferHeight = (int)ReadCard16();
+            framebufferWidth = ReadCard16();
+            framebufferHeight = ReadCard16();
 
             bitsPerPixel = ReadByte();
             depth = ReadByte();
             bigEndian = (ReadByte() != 0);
             trueColour = (ReadByte() != 0);
 
-            redMax = (int)ReadCard16();
-            greenMax = (int)ReadCard16();
-            blueMax = (int)ReadCard16();
+            redMax = ReadCard16();
+            greenMax = ReadCard16();
+            blueMax = ReadCard16();
             redShift = ReadByte();
             greenShift = ReadByte();
             blueShift = ReadByte();
@@ -213,22 +202,22 @@ namespace ActiveViewerProxy
         {
             byte pad = (byte)ReadByte();
 
-            updateNRects = (int)ReadCard16();
+            updateNRects = ReadCard16();
         }
 
         public virtual void readFramebufferUpdateRectHdr()
         {
-            updateRectX = (int)ReadCard16();
-            updateRectY = (int)ReadCard16();
-            updateRectW = (int)ReadCard16();
-            updateRectH = (int)ReadCard16();
+            updateRectX = ReadCard16();
+            updateRectY = ReadCard16();
+            updateRectW = ReadCard16();
+            updateRectH = ReadCard16();
             updateRectEncoding = (int)ReadCard32();
         }
 
         public virtual void readCopyRect()
         {
-            copyRectSrcX = (int)ReadCard16();
-            copyRectSrcY = (int)ReadCard16();
+            copyRectSrcX = ReadCard16();
+            copyRectSrcY = ReadCard16();
         }
 
         public virtual System.String readServerCutText()
@@ -256,8 +245,8 @@ namespace ActiveViewerProxy
             b[8] = (byte)(((h >> 8)) & 0xff);
             b[9] = (byte)((h) & 0xff);
 
-            sos.Write(b);
-            sos.Flush();
+            writer.Write(b);
+            writer.Flush();
         }
 
         public virtual void writeSetPixelFormat(int bitsPerPixel, int depth, bool bigEndian, bool trueColour, int redMax, int greenMax, int blueMax, int redShift, int greenShift, int blueShift)
@@ -278,7 +267,7 @@ namespace ActiveViewerProxy
             b[15] = (byte)(greenShift);
             b[16] = (byte)(blueShift);
 
-            sos.Write(b);
+            writer.Write(b);
         }
 
         public virtual void writeSetEncodings(int[] encs, int len)
@@ -297,13 +286,11 @@ namespace ActiveViewerProxy
                 b[7 + 4 * i] = (byte)((encs[i] & 0xff));
             }
 
-            sos.Write(b);
+            writer.Write(b);
         }
 
         public virtual void writePointerEvent(int x, int y, int whichButton)
         {
-            byte[] b = new byte[6];
-
             pointerMask = 1 << ((whichButton - 1) & 31);
 
             eventBufLen = 0;
@@ -315,26 +302,26 @@ namespace ActiveViewerProxy
             eventBuf[eventBufLen++] = (byte)(((x) & 0xff));
             eventBuf[eventBufLen++] = (byte)(((y >> 8) & 0xff));
             eventBuf[eventBufLen++] = (byte)(((y) & 0xff));
-            sos.Write(eventBuf, 0, eventBufLen);
+            writer.Write(eventBuf, 0, eventBufLen);
         }
 
         public virtual void writeKeyEvent(int keysym, bool down)
         {
             eventBufLen = 0;
             eventBuf[eventBufLen++] = (byte)(KeyEvent);
-            eventBuf[eventBufLen++] = (byte)((down) ? (byte)1 : (byte)0);
+            eventBuf[eventBufLen++] = (byte)(down ? 1 : 0);
             eventBuf[eventBufLen++] = (byte)(0);
             eventBuf[eventBufLen++] = (byte)(0);
             eventBuf[eventBufLen++] = (byte)(((keysym >> 24) & 0xff));
             eventBuf[eventBufLen++] = (byte)(((keysym >> 16) & 0xff));
             eventBuf[eventBufLen++] = (byte)(((keysym >> 8) & 0xff));
             eventBuf[eventBufLen++] = (byte)(((keysym) & 0xff));
-            sos.Write(eventBuf, 0, eventBufLen);
+            writer.Write(eventBuf, 0, eventBufLen);
         }
 
         public int ReadByte()
         {
-            return sis.ReadByte();
+            return reader.ReadByte();
         }
 
         public ushort ReadCard16()

@@ -232,7 +232,7 @@ namespace ActiveViewerProxy
 					DesCipher des = new DesCipher(mykey);
 					des.encrypt(challenge, 0, challenge, 0);
 					des.encrypt(challenge, 8, challenge, 8);
-					rfb.sos.Write(challenge);
+					rfb.writer.Write(challenge);
 					int authResult = (int) rfb.ReadCard32();
 					switch (authResult)
 					{
@@ -270,11 +270,11 @@ namespace ActiveViewerProxy
 			rfb.writeClientInit();
 			
 			// Flush so the server gets client init before its init is read.
-			rfb.sos.Flush();
+			rfb.writer.Flush();
 			System.Console.WriteLine("Reading server init ...");
 			rfb.readServerInit();
 			setEncodings();
-			rfb.sos.Flush();
+			rfb.writer.Flush();
 		}
 		
 		public virtual void  setEncodings()
