@@ -1,4 +1,3 @@
-using ActiveViewerProxy;
 using System;
 using System.Drawing;
 using System.IO;
@@ -52,7 +51,7 @@ namespace ActiveViewerProxy
 
         public void doWorkThread()
         {
-            IPEndPoint localEndPoint = new IPEndPoint(IPAddress.Parse("0.0.0.0"), port);
+            IPEndPoint localEndPoint = new IPEndPoint(IPAddress.Any, port);
             listener = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
             listener.Bind(localEndPoint);
             listener.Listen(10);
@@ -88,22 +87,21 @@ namespace ActiveViewerProxy
             Socket socket = (Socket)client;
             try
             {
-                NetworkStream streamSend = new NetworkStream(socket, FileAccess.ReadWrite, true);
+                NetworkStream stream = new NetworkStream(socket, FileAccess.ReadWrite, true);
 
                 String getLine;
                 int c;
                 do
                 {
                     getLine = "";
-                    c = 0;
-                    while ((c = streamSend.ReadByte()) != '\n')
+                    while ((c = stream.ReadByte()) != '\n')
                     {
                         if (c < 0) throw new EndOfStreamException();
                         getLine += (char)c;
                     }
                 } while (!getLine.StartsWith("\r") && !getLine.StartsWith("\n"));
-                byte outBufferSize = (byte)streamSend.ReadByte();
-                byte[] tcpBuffer = new BinaryReader(streamSend).ReadBytes(outBufferSize);
+                byte bodyLength = (byte)stream.ReadByte();
+                byte[] tcpBuffer = new BinaryReader(stream).ReadBytes(bodyLength);
                 int counter = 0;
                 int pwdLength = tcpBuffer[counter++];
                 String myIncomingPassword = "";
@@ -111,11 +109,11 @@ namespace ActiveViewerProxy
                 {
                     myIncomingPassword += (char)tcpBuffer[counter++];
                 }
-                Int32 x = (Int32)tcpBuffer[counter++] * 256 + (Int32)tcpBuffer[counter++];
-                Int32 y = (Int32)tcpBuffer[counter++] * 256 + (Int32)tcpBuffer[counter++];
-                Int32 w = (Int32)tcpBuffer[counter++] * 256 + (Int32)tcpBuffer[counter++];
-                Int32 h = (Int32)tcpBuffer[counter++] * 256 + (Int32)tcpBuffer[counter++];
-                bool inc = (tcpBuffer[counter++] != (byte)0);
+                Int32 x = tcpBuffer[counter++] * 256 + tcpBuffer[counter++];
+                Int32 y = tcpBuffer[counter++] * 256 + tcpBuffer[counter++];
+                Int32 w = tcpBuffer[counter++] * 256 + tcpBuffer[counter++];
+                Int32 h = tcpBuffer[counter++] * 256 + tcpBuffer[counter++];
+                bool inc = (tcpBuffer[counter++] != 0);
                 parent.BeginInvoke(new MethodInvoker(delegate
                 {
                     parent.status.Text = "Request for x=" + x + ", y=" + y + ", width=" + w + ", height=" + h + ", incremental=" + inc;
@@ -129,30 +127,29 @@ namespace ActiveViewerProxy
                 for (int i = 0; i < eventCount; i++)
                 {
                     byte type = tcpBuffer[counter++];
-                    if (type == (Byte)0)
+                    if (type == 0)
                     {
                         Byte key1 = tcpBuffer[counter++];
                         Byte key2 = tcpBuffer[counter++];
                         Byte down = tcpBuffer[counter++];
-                        Int32 key = (Int32)key1 * 256 + (Int32)key2;
-                        bool downx = (down != (byte)0);
-                        myVNCController.rfb.writeKeyEvent(key, downx);
+                        Int32 key = key1 * 256 + key2;
+                        myVNCController.rfb.writeKeyEvent(key, down != 0);
                     }
-                    else if (type == (byte)1)
+                    else if (type == 1)
                     {
                         Byte x1 = tcpBuffer[counter++];
                         Byte x2 = tcpBuffer[counter++];
                         Byte y1 = tcpBuffer[counter++];
                         Byte y2 = tcpBuffer[counter++];
                         Byte mask = tcpBuffer[counter++];
-                        Int32 xx = (Int32)x1 * 256 + (Int32)x2;
-                        Int32 yy = (Int32)y1 * 256 + (Int32)y2;
+                        Int32 xx = x1 * 256 + x2;
+                        Int32 yy = y1 * 256 + y2;
                         myVNCController.rfb.writePointerEvent(xx,yy, mask);
                     }
                 }
-                String result = "HTTP/1.1 200 Ooookay\r\nContent-Type: application/octet-stream\r\n";
-                byte[] hand = Encoding.ASCII.GetBytes(result);
-                streamSend.Write(hand, 0, hand.Length);
+                String header = "HTTP/1.1 200 Ooookay\r\nContent-Type: application/octet-stream\r\n";
+                byte[] headerBytes = Encoding.ASCII.GetBytes(header);
+                stream.Write(headerBytes, 0, headerBytes.Length);
                 object[] updates = myVNCController.rectangleQueue.ToArray();
                 MemoryStream dataComposer = new MemoryStream();
 
@@ -161,11 +158,11 @@ namespace ActiveViewerProxy
 
                 if (myIncomingPassword != incomingPassword)
                 {
-                    dataComposer.WriteByte((byte)1); //Return code 1: incorrect password
+                    dataComposer.WriteByte(1); //Return code 1: incorrect password
                 }
                 else
                 {
-                    dataComposer.WriteByte((byte)0); //Return code
+                    dataComposer.WriteByte(0); //Return code
                     dataComposer.WriteByte((byte)(myVNCController.rfb.framebufferWidth / 256));
                     dataComposer.WriteByte((byte)(myVNCController.rfb.framebufferWidth % 256));
                     dataComposer.WriteByte((byte)(myVNCController.rfb.framebufferHeight / 256));
@@ -181,8 +178,7 @@ namespace ActiveViewerProxy
                         g.DrawImage(myVNCController.bmp, destRect, rect.X, rect.Y, rect.Width, rect.Height, GraphicsUnit.Pixel);
                         if (Form1.isDemo)
                         {
-                            Color color = Color.Red;
-                            Brush aBrush = new SolidBrush(color);
+                            Brush aBrush = new SolidBrush(Color.Red);
                             Font font = new Font(FontFamily.GenericSansSerif, 12, FontStyle.Bold);
                             SizeF size = g.MeasureString("DEMO", font);
                             StringFormat currentFormat = new StringFormat();
@@ -195,25 +191,25 @@ namespace ActiveViewerProxy
                         g.Dispose();
                         dest.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
                         dest.Dispose();
-                        byte[] updatebuff = ms.ToArray();
-                        int updatebufflen = updatebuff.Length;
+                        byte[] png = ms.ToArray();
+                        int pngLength = png.Length;
                         dataComposer.WriteByte((byte)(rect.X / 256));
                         dataComposer.WriteByte((byte)(rect.X % 256));
                         dataComposer.WriteByte((byte)(rect.Y / 256));
                         dataComposer.WriteByte((byte)(rect.Y % 256));
-                        dataComposer.WriteByte((byte)(updatebufflen / 256));
-                        dataComposer.WriteByte((byte)(updatebufflen % 256));
-                        dataComposer.Write(updatebuff, 0, updatebufflen);
+                        dataComposer.WriteByte((byte)(pngLength / 256));
+                        dataComposer.WriteByte((byte)(pngLength % 256));
+                        dataComposer.Write(png, 0, pngLength);
                     }
                 }
                 dataComposer.Flush();
-                byte[] oubuff = dataComposer.ToArray();
-                String outjj = "Content-length: " + oubuff.Length + "\r\n\r\n";
-                byte[] outjjByte = Encoding.ASCII.GetBytes(outjj);
-                streamSend.Write(outjjByte, 0, outjjByte.Length);
-                streamSend.Write(oubuff, 0, oubuff.Length);
-                streamSend.Flush();
-                streamSend.Close();
+                byte[] content = dataComposer.ToArray();
+                String lengthHeader = "Content-length: " + content.Length + "\r\n\r\n";
+                byte[] lengthHeaderBytes = Encoding.ASCII.GetBytes(lengthHeader);
+                stream.Write(lengthHeaderBytes, 0, lengthHeaderBytes.Length);
+                stream.Write(content, 0, content.Length);
+                stream.Flush();
+                stream.Close();
                 socket.Close();
                 socket = null;
                 myVNCController.rectangleQueue.RemoveRange(0, updates.Length);
